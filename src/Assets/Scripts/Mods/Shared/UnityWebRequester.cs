@@ -13,7 +13,7 @@ public static class UnityWebRequester
     {
         WebRequestHelper.Instance.PostUnityRequestNoAnalytics(url, jsonObject, requestHeaders, request =>
         {
-            if (ProcessResponse(request, out var response))
+            if (ProcessResponse<T>(request, out var response))
             {
                 onComplete?.Invoke(response);
             }

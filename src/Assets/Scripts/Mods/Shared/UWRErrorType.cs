@@ -1,0 +1,9 @@
+public enum UWRErrorType
+{
+    Unknown,
+    ParseFailed,
+    NetworkError,
+    TooManyRequests,
+    InvalidToken,
+    TokenExpired
+}

@@ -1,0 +1,63 @@
+using System;
+using System.Collections;
+using UnityEngine;
+
+public static class Utils
+{
+    private static CoroutineRunner _runner;
+
+    private static CoroutineRunner Runner
+    {
+        get
+        {
+            if (_runner == null)
+            {
+                _runner = new GameObject("[Utils]").AddComponent<CoroutineRunner>();
+                UnityEngine.Object.DontDestroyOnLoad(_runner);
+            }
+
+            return _runner;
+        }
+    }
+
+    public static bool HasLayer(LayerMask mask, int layer) => (mask.value & (1 << layer)) != 0;
+
+    public static WaitForSeconds WaitForSeconds(float seconds) => new WaitForSeconds(seconds);
+
+    /// <param name="unscaledTime">Real time instead of game time; the two run alike while nothing scales time.</param>
+    public static void WaitAndPerform(float seconds, Action action, bool unscaledTime)
+    {
+        Runner.StartCoroutine(WaitAndPerformCyclicRoutine(seconds, 1, action));
+    }
+
+    public static void WaitAndPerformCyclic(float interval, int times, Action action)
+    {
+        Runner.StartCoroutine(WaitAndPerformCyclicRoutine(interval, times, action));
+    }
+
+    public static void W1(Action action) => W1Frame(action);
+
+    public static void W1Frame(Action action)
+    {
+        Runner.StartCoroutine(W1FrameRoutine(action));
+    }
+
+    private static IEnumerator WaitAndPerformCyclicRoutine(float interval, int times, Action action)
+    {
+        for (int i = 0; i < times; i++)
+        {
+            yield return WaitForSeconds(interval);
+            action?.Invoke();
+        }
+    }
+
+    private static IEnumerator W1FrameRoutine(Action action)
+    {
+        yield return null;
+        action?.Invoke();
+    }
+
+    private class CoroutineRunner : MonoBehaviour
+    {
+    }
+}

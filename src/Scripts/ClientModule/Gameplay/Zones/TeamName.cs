@@ -1,0 +1,5 @@
+public enum TeamName
+{
+    Red,
+    Blue
+}

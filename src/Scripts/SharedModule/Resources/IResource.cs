@@ -1,0 +1,10 @@
+public interface IResource
+{
+    ResourceType Type { get; }
+}
+
+public enum ResourceType
+{
+    Soft,
+    Hard
+}
