@@ -16,6 +16,9 @@ public abstract class EngineTest : IDisposable
 
     public virtual void Dispose() => EngineLoop.Reset();
 
+    protected static T Field<T>(object target, string name) =>
+        (T)target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
+
     protected static T Make<T>(string name = null, Transform parent = null) where T : Component
     {
         var go = new GameObject(name ?? typeof(T).Name);

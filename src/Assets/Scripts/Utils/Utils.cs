@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using Unity.Netcode;
 using UnityEngine;
 
 public static class Utils
@@ -19,6 +20,14 @@ public static class Utils
             return _runner;
         }
     }
+
+    public static bool IsOffline => NetworkManager.Singleton == null || !NetworkManager.Singleton.IsListening;
+    public static bool IsOnline => !IsOffline;
+    public static bool IsClient => IsOnline && NetworkManager.Singleton.IsClient;
+    public static bool IsServer => IsOnline && NetworkManager.Singleton.IsServer;
+    public static bool IsNotServer => !IsServer;
+    public static bool HasClients => IsOnline && NetworkManager.Singleton.ConnectedClientsIds.Count > 0;
+    public static ulong LocalPlayerId => IsOnline ? NetworkManager.Singleton.LocalClientId : 0;
 
     public static bool HasLayer(LayerMask mask, int layer) => (mask.value & (1 << layer)) != 0;
 

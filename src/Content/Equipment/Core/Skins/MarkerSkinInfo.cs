@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class MarkerSkinInfo : VisualsInfo
+{
+    public SkinnedMeshRenderer SMR;
+    public GameObject BarrelPlug;
+    public Avatar Avatar;
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class HandController : MonoBehaviour
+{
+    public Player Player => GetComponentInParent<Player>();
+}
