@@ -75,11 +75,11 @@ namespace UnityEngine
             }
         }
 
-        internal static void Send(string message)
+        internal static void Send(string message, bool startedOnly = true)
         {
             foreach (MonoBehaviour behaviour in Live())
             {
-                if (behaviour._started && behaviour.isActiveAndEnabled)
+                if ((behaviour._started || !startedOnly) && behaviour.isActiveAndEnabled)
                 {
                     behaviour.Send(message);
                 }
@@ -164,6 +164,7 @@ namespace UnityEngine
         private static string _persistentDataPath = Path.Combine(Path.GetTempPath(), "Program");
 
         public static bool isEditor => false;
+        public static int targetFrameRate { get; set; } = -1;
 
         /// <summary>Settable on the host side, so that a run keeps its saved data where it chooses.</summary>
         public static string persistentDataPath
@@ -172,7 +173,7 @@ namespace UnityEngine
             set => _persistentDataPath = value;
         }
 
-        public static void Quit() => EngineLoop.Send("OnApplicationQuit");
+        public static void Quit() => EngineLoop.Send("OnApplicationQuit", false);
     }
 
     public static class Debug
