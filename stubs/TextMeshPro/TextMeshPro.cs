@@ -9,3 +9,11 @@ namespace TMPro
         public Color color = Color.white;
     }
 }
+
+namespace TMPro
+{
+    public class TMP_InputField : MonoBehaviour
+    {
+        public UnityEngine.Events.UnityEvent<string> onSubmit = new();
+    }
+}

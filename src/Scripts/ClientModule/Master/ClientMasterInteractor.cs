@@ -1,8 +1,13 @@
+using MasterServerToolkit.MasterServer;
 using UnityEngine;
 
 public class ClientMasterInteractor : MonoBehaviour
 {
+    [SerializeField] private ClientToMasterConnector _connector;
+
     public static ClientMasterInteractor Instance { get; private set; }
+
+    public ClientToMasterConnector Connector => _connector;
 
     /// <summary>The room that the client plays in, once it has joined one.</summary>
     public RoomInfo CurrentRoom { get; set; }
