@@ -33,6 +33,7 @@ public static class Playground
         root.AddComponent<NetworkObject>();
         PlayerMover mover = root.AddComponent<PlayerMover>();
         PlayerData data = root.AddComponent<PlayerData>().Set("_rb", root.AddComponent<Rigidbody>()).Set("_mover", mover);
+        mover.Set("_data", data);
         Child<Collider>(root, "Body");
         Child<HandController>(root, "Hand", "Hands").gameObject.AddComponent<XRBaseInteractor>();
         return root.AddComponent<Player>().Set("_data", data).Set("_network", root.AddComponent<PlayerNetwork>());

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class CollisionEventArgs
+{
+    public CollisionEventArgs(Collision collision)
+    {
+        Collision = collision;
+    }
+
+    public Collision Collision { get; }
+}
