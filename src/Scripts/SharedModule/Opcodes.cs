@@ -1,0 +1,6 @@
+public enum Opcodes : ushort
+{
+    XsollaLogin = 100,
+    ProvideRewardRequest,
+    RewardPickedUp
+}
