@@ -76,7 +76,7 @@ public class SettingsTests : EngineTest
     }
 
     [Fact]
-    public void VoiceChatFindsDevicesByNameOrPartAndSetsThem()
+    public async System.Threading.Tasks.Task VoiceChatFindsDevicesByNameOrPartAndSetsThem()
     {
         VoiceChat chat = Make<VoiceChat>();
         VivoxService.Instance.AvailableInputDevices.Add(new VivoxInputDevice("Headset Microphone"));
@@ -87,7 +87,7 @@ public class SettingsTests : EngineTest
         Assert.False(chat.TryFindInputDevice("Microphone", true, out _));
         Assert.False(chat.TryFindOutputDevice("Phones", false, out _));
 
-        chat.SetAudioDevices(input, output).Wait();
+        await chat.SetAudioDevices(input, output);
         Assert.Same(input, VivoxService.Instance.ActiveInputDevice);
         Assert.Same(output, VivoxService.Instance.ActiveOutputDevice);
     }
