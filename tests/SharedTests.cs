@@ -12,7 +12,7 @@ public class SharedTests : EngineTest
 {
     private class Payload
     {
-        public string Value;
+        public string Value = null;
     }
 
     private static string Serve(params (int status, string body)[] answers)
