@@ -43,7 +43,6 @@ namespace Unity.Netcode
 
     public class NetworkClient
     {
-        public ulong ClientId { get; internal set; }
         public NetworkObject PlayerObject { get; internal set; }
     }
 
@@ -69,7 +68,6 @@ namespace Unity.Netcode
         public bool IsListening { get; private set; }
         public bool IsServer { get; private set; }
         public bool IsClient { get; private set; }
-        public bool IsHost => IsServer && IsClient;
         public ulong LocalClientId { get; private set; }
         public Dictionary<ulong, NetworkClient> ConnectedClients { get; } = new();
         public IReadOnlyList<ulong> ConnectedClientsIds => ConnectedClients.Keys.ToList();
@@ -99,7 +97,7 @@ namespace Unity.Netcode
         /// <summary>Host side, stand-in only: a client joins and the connect callback is raised.</summary>
         public void ConnectClient(ulong clientId)
         {
-            ConnectedClients[clientId] = new NetworkClient { ClientId = clientId };
+            ConnectedClients[clientId] = new NetworkClient();
             OnClientConnectedCallback?.Invoke(clientId);
         }
 
@@ -114,7 +112,6 @@ namespace Unity.Netcode
     public class NetworkObject : MonoBehaviour
     {
         public ulong OwnerClientId { get; private set; }
-        public bool IsSpawned { get; private set; }
         public bool IsOwner => NetworkManager.Singleton != null && NetworkManager.Singleton.IsListening && OwnerClientId == NetworkManager.Singleton.LocalClientId;
         public bool IsOwnedByServer => OwnerClientId == 0;
 
@@ -123,7 +120,6 @@ namespace Unity.Netcode
         public void SpawnWithOwnership(ulong clientId)
         {
             OwnerClientId = clientId;
-            IsSpawned = true;
             foreach (NetworkBehaviour behaviour in GetComponentsInChildren<NetworkBehaviour>(true))
             {
                 behaviour.OnNetworkSpawn();

@@ -38,7 +38,6 @@ namespace UnityEngine
                     coroutine.Advance();
                 }
                 DestroyPending();
-                Time.frameCount++;
             }
         }
 
@@ -53,7 +52,6 @@ namespace UnityEngine
             Coroutines.Clear();
             Physics.Ignored.Clear();
             Time.time = 0f;
-            Time.frameCount = 0;
             Resetting?.Invoke();
         }
 
@@ -154,7 +152,6 @@ namespace UnityEngine
     public static class Time
     {
         public static float time { get; internal set; }
-        public static int frameCount { get; internal set; }
         public static float deltaTime => fixedDeltaTime;
         public static float fixedDeltaTime => 0.02f;
     }

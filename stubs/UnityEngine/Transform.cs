@@ -20,7 +20,6 @@ namespace UnityEngine
 
         public Transform root => _parent == null ? this : _parent.root;
         public int childCount => _children.Count;
-        public Transform GetChild(int index) => _children[index];
 
         public Vector3 lossyScale => _parent == null ? localScale : Vector3.Scale(_parent.lossyScale, localScale);
 
@@ -43,7 +42,6 @@ namespace UnityEngine
         }
 
         public Vector3 up => rotation * Vector3.up;
-        public Vector3 right => rotation * Vector3.right;
 
         public Vector3 TransformPoint(Vector3 point) => position + rotation * Vector3.Scale(lossyScale, point);
 
