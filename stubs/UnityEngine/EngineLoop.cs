@@ -28,7 +28,7 @@ namespace UnityEngine
                     }
                 }
                 Send("FixedUpdate");
-                foreach (Rigidbody body in GameObject.All.Where(g => g.InScene).SelectMany(g => g._components.OfType<Rigidbody>()).ToArray())
+                foreach (Rigidbody body in Object.FindObjectsOfType<Rigidbody>())
                 {
                     body.Simulate(Time.fixedDeltaTime);
                 }
@@ -84,8 +84,7 @@ namespace UnityEngine
             }
         }
 
-        private static MonoBehaviour[] Live() =>
-            GameObject.All.Where(g => g.InScene && g.activeInHierarchy).SelectMany(g => g._components.OfType<MonoBehaviour>()).Where(b => b._awoken).ToArray();
+        private static MonoBehaviour[] Live() => Object.FindObjectsOfType<MonoBehaviour>().Where(b => b._awoken).ToArray();
     }
 
     public sealed class Coroutine : YieldInstruction

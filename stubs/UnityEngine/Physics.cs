@@ -148,9 +148,7 @@ namespace UnityEngine
             hitInfo = default;
             float best = maxDistance;
             Vector3 dir = direction.normalized;
-            var colliders = GameObject.All.Where(g => g.InScene && g.activeInHierarchy && (layerMask & (1 << g.layer)) != 0)
-                .SelectMany(g => g._components.OfType<Collider>()).Where(c => c.enabled);
-            foreach (Collider collider in colliders.ToArray())
+            foreach (Collider collider in Object.FindObjectsOfType<Collider>().Where(c => c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0))
             {
                 if (Intersect(collider.bounds, origin, dir, out float distance, out Vector3 normal) && distance <= best)
                 {
