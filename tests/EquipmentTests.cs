@@ -71,6 +71,21 @@ public class EquipmentTests : EngineTest
         Assert.Equal((1, 1), (shots, events));
         EngineLoop.Step();
         Assert.Equal(new Vector3(1f, 1f, 5f), ball.MeshRenderer.transform.localScale);
+
+        Pull(3);
+        Assert.Single(Balls);
+        Pull();
+        Assert.Equal(2, Balls.Length);
+    }
+
+    [Fact]
+    public void HandParentsTheMarkerAndReleaseDetachesIt()
+    {
+        Build();
+        _marker.ParentToHand(new SelectEnterEventArgs { interactorObject = Playground.Hand(_player) });
+        Assert.Same(Playground.Hand(_player).transform, _marker.transform.parent);
+        _marker.Unparent(new SelectExitEventArgs { interactorObject = Playground.Hand(_player) });
+        Assert.Null(_marker.transform.parent);
     }
 
     [Fact]
@@ -150,7 +165,7 @@ public class EquipmentTests : EngineTest
         EngineLoop.Step(20);
         Assert.True(ball == null);
 
-        Pull();
+        Pull(5);
         Pull();
         Hit(Balls[0], Balls[1].Collider, Vector3.back);
         Assert.True(Physics.GetIgnoreCollision(Balls[0].Collider, Balls[1].Collider));
@@ -174,6 +189,7 @@ public class EquipmentTests : EngineTest
         Hit(foreign, _player.GetComponentInChildren<Collider>(), Vector3.back);
         Assert.Equal(1, _player.HitsTaken);
 
+        EngineLoop.Step(5);
         Pull();
         Paintball bouncing = Balls.Last().Set("bounceDistance", 0f).Set("bounceChance", 100);
         Hit(bouncing, other.GetComponentInChildren<Collider>(), Vector3.back);

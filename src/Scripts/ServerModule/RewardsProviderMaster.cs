@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using MasterServerToolkit.MasterServer;
@@ -18,7 +19,7 @@ public class RewardsProviderMaster : MonoBehaviour
     
     
     private const string _logStart = "[RewardsProviderMaster]";
-    private readonly Dictionary<Guid, byte> _processingIds = new Dictionary<Guid, byte>();
+    private readonly ConcurrentDictionary<Guid, byte> _processingIds = new ConcurrentDictionary<Guid, byte>();
     private readonly Dictionary<string, string> _rewardClaimLogins = new Dictionary<string, string>();
     
     private void Awake()
@@ -55,14 +56,14 @@ public class RewardsProviderMaster : MonoBehaviour
                 return;
             }
 
-            _processingIds.Add(id, 1);
+            _processingIds.TryAdd(id, 1);
             Logger.Log($"{_logStart} Guid {id} is added to processing dic.");
         }
         
         CheckDailyRewardRequired(peer, OnDailyRewardRequired);
         Task.Delay((int)TimeSpan.FromSeconds(5).TotalMilliseconds).ContinueWith(_ =>
         {
-            _processingIds.Remove(id);
+            _processingIds.TryRemove(id, out byte _);
             Logger.Log($"{_logStart} Guid {id} is removed from processing dic.");
         });
     }

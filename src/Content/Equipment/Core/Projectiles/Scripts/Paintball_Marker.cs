@@ -244,7 +244,7 @@ public class Paintball_Marker : NetworkBehaviour, IPerkable, IVisualsUpdatable
 
     public void Unparent(SelectExitEventArgs args)
     {
-        transform.SetParent(args.interactorObject.transform);
+        transform.SetParent(null);
     }
 
     public void Shoot(ActivateEventArgs args)
@@ -255,7 +255,7 @@ public class Paintball_Marker : NetworkBehaviour, IPerkable, IVisualsUpdatable
         if (args.interactor != Interactable.selectingInteractor)
             return;
 
-        if (!useRamping)
+        if (!useRamping && !_shooting)
             StartCoroutine(ShootRoutine());
 
         timeSinceLastTriggerPull = 0;
