@@ -384,7 +384,7 @@ public class Paintball_Pod : NetworkBehaviour, IShakeable, IVisualsUpdatable
             animator.avatar = null;
             animator.enabled = false;
 
-            Utils.W1Frame(() =>
+            Utils.WaitOneFrame(() =>
             {
                 if(animator != null)
                 {

@@ -44,11 +44,9 @@ public static class Utils
         Runner.StartCoroutine(WaitAndPerformCyclicRoutine(interval, times, action));
     }
 
-    public static void W1(Action action) => W1Frame(action);
-
-    public static void W1Frame(Action action)
+    public static void WaitOneFrame(Action action)
     {
-        Runner.StartCoroutine(W1FrameRoutine(action));
+        Runner.StartCoroutine(WaitOneFrameRoutine(action));
     }
 
     private static IEnumerator WaitAndPerformCyclicRoutine(float interval, int times, Action action)
@@ -60,7 +58,7 @@ public static class Utils
         }
     }
 
-    private static IEnumerator W1FrameRoutine(Action action)
+    private static IEnumerator WaitOneFrameRoutine(Action action)
     {
         yield return null;
         action?.Invoke();

@@ -182,7 +182,7 @@ public class Paintball_Loader : NetworkBehaviour, IShakeable
 
             if (LidOpenValue)
             {
-                Utils.W1(() =>
+                Utils.WaitOneFrame(() =>
                 {
                     if (LidOpenValue && _closePods.Count == 0) //Если мы вышли с зоны заправки, закрываем люк
                     {

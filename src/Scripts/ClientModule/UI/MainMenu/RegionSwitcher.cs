@@ -138,7 +138,7 @@ public class RegionSwitcher : MonoBehaviour
 
     private void OnCommunityIpSubmitHappened(string ip)
     {
-        Utils.W1(delegate
+        Utils.WaitOneFrame(delegate
         {
             StopConnection();
             UpdateRegionPointers(-1);

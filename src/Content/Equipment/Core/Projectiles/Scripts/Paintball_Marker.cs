@@ -511,7 +511,7 @@ public class Paintball_Marker : NetworkBehaviour, IPerkable, IVisualsUpdatable
             animator.avatar = null;
             animator.enabled = false;
 
-            Utils.W1Frame(() =>
+            Utils.WaitOneFrame(() =>
             {
                 animator.enabled = true;
                 animator.avatar = markerVisuals.Avatar;
