@@ -181,11 +181,11 @@ public class Paintball_Pod : NetworkBehaviour, IShakeable, IVisualsUpdatable
             Utils.WaitAndPerformCyclic(0.1f, fillBallsAmount, () =>
             {
                 FillBall fillBall = Instantiate(fillBallTemplate, ballsSpawnPoint.position, Quaternion.identity);
-                int bCapacity = capacity / fillBallsAmount;
-                fillBall.Init(bCapacity);
+                int fillBallCapacity = capacity / fillBallsAmount;
+                fillBall.Init(fillBallCapacity);
                 fillBall.Rigidbody.AddForce(transform.up * fillBallsForce, ForceMode.Impulse);
 
-                Logger.Log($"{_logStart} [ParicleRain] Capacity / fillBallsAmount: {bCapacity}");
+                Logger.Log($"{_logStart} [ParicleRain] Capacity / fillBallsAmount: {fillBallCapacity}");
             });
 
             BallsSpillHappened?.Invoke();
@@ -318,7 +318,7 @@ public class Paintball_Pod : NetworkBehaviour, IShakeable, IVisualsUpdatable
     public void UpdateVisualsState(bool state)
     {
         visual.SetActive(state);
-        this.renderEnabled = state;
+        renderEnabled = state;
 
         if (IsOwner)
         {

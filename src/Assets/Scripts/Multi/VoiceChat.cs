@@ -152,19 +152,19 @@ public class VoiceChat : MonoBehaviour
 
         outputDevice = null;
 
-        foreach (VivoxOutputDevice availInputDevice in VivoxService.Instance.AvailableOutputDevices)
+        foreach (VivoxOutputDevice availOutputDevice in VivoxService.Instance.AvailableOutputDevices)
         {
-            Logger.Log($"{_logStart} Comparing " + name + " and " + availInputDevice.DeviceName);
+            Logger.Log($"{_logStart} Comparing " + name + " and " + availOutputDevice.DeviceName);
 
             bool equals = false;
 
             if (exactName)
             {
-                equals = availInputDevice.DeviceName == name;
+                equals = availOutputDevice.DeviceName == name;
             }
             else
             {
-                equals = availInputDevice.DeviceName.Contains(name);
+                equals = availOutputDevice.DeviceName.Contains(name);
             }
 
             if (equals)
@@ -172,7 +172,7 @@ public class VoiceChat : MonoBehaviour
                 //Найдено устройство
                 Logger.Log($"{_logStart} Device " + name + " found!");
 
-                outputDevice = availInputDevice;
+                outputDevice = availOutputDevice;
 
                 return true;
             }

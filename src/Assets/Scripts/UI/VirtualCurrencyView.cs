@@ -105,7 +105,7 @@ public class VirtualCurrencyView : MonoBehaviour
 
         if (currency == null)
         {
-            Logger.Log($"[VirtualCurrencyView] There is no currency with sku {_sku}!");
+            Logger.Log($"{_logStart} There is no currency with sku {_sku}!");
             return;
         }
 

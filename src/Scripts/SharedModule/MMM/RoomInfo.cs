@@ -48,9 +48,7 @@ public class RoomInfo
             filter += $"{ModesInfo[i].Mode};";
         }
 
-        const int shifting = 0;
-        int length = filter.Length - 1 - shifting;
-        return filter.Substring(0, length);
+        return filter.Substring(0, filter.Length - 1);
     }
 
     public bool HasRanked()

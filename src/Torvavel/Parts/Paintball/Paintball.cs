@@ -142,13 +142,13 @@ public class Paintball : NetworkBehaviour
                                 if (Utils.IsOnline)
                                 {
                                     Collider collider = collision.collider;
-                                    ulong rttRoundTim = NetworkManager.Singleton.NetworkConfig.NetworkTransport.GetCurrentRtt(0);
-                                    rttRoundTim /= 2;
+                                    ulong rtt = NetworkManager.Singleton.NetworkConfig.NetworkTransport.GetCurrentRtt(0);
+                                    rtt /= 2;
 
-                                    Logger.Log($"{_logStart} Hit player {otherPlayer.OwnerClientId}; Hitbox name: {collider.gameObject.name}; Hit pos: {hitPos}; Rtt: {rttRoundTim}");
+                                    Logger.Log($"{_logStart} Hit player {otherPlayer.OwnerClientId}; Hitbox name: {collider.gameObject.name}; Hit pos: {hitPos}; Rtt: {rtt}");
                                     Logger.Log($"{_logStart} Calling ProcessHit!");
 
-                                    _owner.Network.ProcessHit(_owner.OwnerClientId, otherPlayer.OwnerClientId, rttRoundTim, _shootPos, hitPos);
+                                    _owner.Network.ProcessHit(_owner.OwnerClientId, otherPlayer.OwnerClientId, rtt, _shootPos, hitPos);
                                 }
                             }
                             else

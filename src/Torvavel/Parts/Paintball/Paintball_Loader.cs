@@ -253,7 +253,7 @@ public class Paintball_Loader : NetworkBehaviour, IShakeable
                 if (CheckView())
                 {
                     ParticleRain(true);
-                    if (Utils.IsOnline && base.IsOwner)
+                    if (Utils.IsOnline && IsOwner)
                     {
                         TriggerParticleRainServerRpc();
                     }
@@ -261,7 +261,7 @@ public class Paintball_Loader : NetworkBehaviour, IShakeable
             }
         }
 
-        if (Utils.IsClient && !base.IsOwner)
+        if (Utils.IsClient && !IsOwner)
         {
             NetworkAnimate();
         }

@@ -76,7 +76,7 @@ public class RewardsProvider : MonoBehaviour
     private bool CanSpawn() =>
         _onPlayground && _spawnPoint != null && !_spawned;
 
-    private void HandleProvideRewardRequest(MasterServerToolkit.Networking.IIncomingMessage msg)
+    private void HandleProvideRewardRequest(IIncomingMessage msg)
     {
         Logger.Log($"{_logStart} [HandleProvideRewardRequest]");
         if (!CanSpawn())

@@ -128,17 +128,16 @@ public class RegionSwitcher : MonoBehaviour
 
     private void Connect(string ip)
     {
-        string ipAddress = ip;
         int port = Connector.ServerPort;
 
-        Connector.SetIpAddress(ipAddress);
-        Connector.StartConnection(ipAddress, port, 5);
+        Connector.SetIpAddress(ip);
+        Connector.StartConnection(ip, port, 5);
         DataSerializer.Save(GeneralSettings.RegionName, _currentRegion.Name);
     }
 
     private void OnCommunityIpSubmitHappened(string ip)
     {
-        Utils.WaitOneFrame(delegate
+        Utils.WaitOneFrame(() =>
         {
             StopConnection();
             UpdateRegionPointers(-1);
