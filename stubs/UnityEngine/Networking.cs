@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine (UnityEngine.Networking, UnityEngine.Scripting, UnityEngine.VFX, UnityEngine.UI):
-// what a finished web request holds, the Preserve attribute, a visual effect's play rate and the UI parts.
+// Stand-in for the Unity engine (UnityEngine.Networking, UnityEngine.Scripting, UnityEngine.VFX):
+// what a finished web request holds, the Preserve attribute and a visual effect's play rate.
 using System;
 using System.Collections.Generic;
 
@@ -52,12 +52,5 @@ namespace UnityEngine.VFX
     public class VisualEffect : Behaviour
     {
         public float playRate = 1f;
-    }
-}
-
-namespace UnityEngine.UI
-{
-    public class CanvasScaler : Behaviour
-    {
     }
 }

@@ -7,7 +7,6 @@ using Unity.Netcode;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.XR.Interaction.Toolkit;
-using static UnityEngine.UI.CanvasScaler;
 
 public class Paintball_Pod : NetworkBehaviour, IShakeable, IVisualsUpdatable
 {
