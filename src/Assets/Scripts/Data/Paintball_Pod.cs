@@ -184,7 +184,7 @@ public class Paintball_Pod : NetworkBehaviour, IShakeable, IVisualsUpdatable
                 fillBall.Init(fillBallCapacity);
                 fillBall.Rigidbody.AddForce(transform.up * fillBallsForce, ForceMode.Impulse);
 
-                Logger.Log($"{_logStart} [ParicleRain] Capacity / fillBallsAmount: {fillBallCapacity}");
+                Logger.Log($"{_logStart} [ParticleRain] Capacity / fillBallsAmount: {fillBallCapacity}");
             });
 
             BallsSpillHappened?.Invoke();
