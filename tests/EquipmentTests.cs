@@ -116,11 +116,22 @@ public class EquipmentTests : EngineTest
             Pull(5);
         }
 
-        EngineLoop.Step(10);
+        EngineLoop.Step(15);
         int fired = Balls.Length;
+        EngineLoop.Step(15);
+        Assert.True(fired > 5 && Balls.Length > fired);
+        fired = Balls.Length;
         EngineLoop.Step(20);
+        Assert.Equal(fired, Balls.Length);
 
-        Assert.True(fired > 5);
+        for (int i = 0; i < 5; i++)
+        {
+            Pull(5);
+        }
+
+        _marker.ChangePlugState(true);
+        fired = Balls.Length;
+        EngineLoop.Step(10);
         Assert.Equal(fired, Balls.Length);
     }
 
@@ -255,7 +266,7 @@ public class EquipmentTests : EngineTest
     public void FillBallsLoadThroughTheOpenLidOrAFastLoaderBelowCapacity()
     {
         Build();
-        Loader.CurrentAmount = 150;
+        Loader.CurrentAmount = 160;
         FillBall Enter()
         {
             FillBall ball = Object.Instantiate(Playground.BuildFillBall());
@@ -295,6 +306,20 @@ public class EquipmentTests : EngineTest
         EngineLoop.Step();
         Assert.Equal(0, Loader.CurrentAmount);
         Assert.True(Loader.ballsParticles.isPlaying);
+    }
+
+    [Fact]
+    public void OnlineOwnerDrainsTheLoaderOnce()
+    {
+        Online(false);
+        Build(1);
+        EngineLoop.Step(50);
+        _marker.Reload();
+        Loader.LidState();
+        _marker.transform.rotation = Quaternion.Euler(0f, 0f, 180f);
+        EngineLoop.Step();
+        Assert.Equal(0, Loader.CurrentAmount);
+        Assert.Equal(2, Loader.audioSource.OneShots);
     }
 
     [Fact]

@@ -97,7 +97,7 @@ namespace UnityEngine
         public void Play() => isPlaying = clip != null;
         public void Stop() => isPlaying = false;
 
-        public void PlayOneShot(AudioClip oneShot)
+        public void PlayOneShot(AudioClip oneShot, float volumeScale = 1f)
         {
             if (oneShot != null)
             {

@@ -300,12 +300,9 @@ public class Paintball_Pod : NetworkBehaviour, IShakeable, IVisualsUpdatable
 
     public void DrainSound()
     {
-        float volume = audioSource.volume;
         audioPlayed = true;
-        audioSource.volume = 0.5f;
         audioSource.clip = drain[UnityEngine.Random.Range(0, drain.Length)];
-        audioSource.PlayOneShot(audioSource.clip);
-        audioSource.volume = volume;
+        audioSource.PlayOneShot(audioSource.clip, 0.5f);
     }
 
     private void PopOpenSound()

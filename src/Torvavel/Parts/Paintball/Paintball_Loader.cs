@@ -133,7 +133,7 @@ public class Paintball_Loader : NetworkBehaviour, IShakeable
             {
                 if (other.gameObject.TryGetComponent(out FillBall ball))
                 {
-                    CurrentAmount += ball.FillAmount;
+                    CurrentAmount = Mathf.Min(CurrentAmount + ball.FillAmount, _capacity);
                 }
 
                 Destroy(other.gameObject);
@@ -314,6 +314,11 @@ public class Paintball_Loader : NetworkBehaviour, IShakeable
     [ClientRpc]
     private void TriggerParticleRainClientRpc()
     {
+        if (IsOwner)
+        {
+            return;
+        }
+
         ParticleRain(false);
     }
 

@@ -133,7 +133,7 @@ public class Paintball_Marker : NetworkBehaviour, IPerkable, IVisualsUpdatable
 
         bool enabled = Utils.IsOnline ? networkRenderEnabled.Value : renderEnabled;
 
-        if (_visuals.activeInHierarchy != networkRenderEnabled.Value)
+        if (_visuals.activeInHierarchy != enabled)
         {
             _visuals.SetActive(enabled);
             _loader.Visuals.SetActive(enabled);
@@ -189,7 +189,6 @@ public class Paintball_Marker : NetworkBehaviour, IPerkable, IVisualsUpdatable
             useRamping = false;
         }
 
-        ShotTimer();
         if (useRamping)
             Ramping();
     }
@@ -201,6 +200,9 @@ public class Paintball_Marker : NetworkBehaviour, IPerkable, IVisualsUpdatable
             timeSinceLastShot += Time.deltaTime;
             return;
         }
+
+        if (!CanShoot())
+            return;
 
         StartCoroutine(ShootRoutine());
     }
