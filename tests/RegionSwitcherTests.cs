@@ -103,4 +103,20 @@ public class RegionSwitcherTests : EngineTest
         Assert.True(Mst.Connection.IsConnected);
         Assert.Equal(Color.white, _pointers[0].color);
     }
+
+    [Fact]
+    public void CommunityIpOverridesAPendingSwitchAndNeedsNoRegionChosen()
+    {
+        Open();
+        _communityIp.onSubmit.Invoke("localhost");
+        EngineLoop.Step(30);
+        Assert.Equal("localhost", Field<string>(ClientMasterInteractor.Instance.Connector, "_serverIp"));
+
+        Object.Destroy(_switcher.gameObject);
+        DataSerializer.Save(GeneralSettings.RegionName, "US");
+        Open();
+        _communityIp.onSubmit.Invoke("localhost");
+        EngineLoop.Step();
+        Assert.Equal("US", Saved);
+    }
 }

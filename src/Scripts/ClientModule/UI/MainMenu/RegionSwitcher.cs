@@ -132,7 +132,7 @@ public class RegionSwitcher : MonoBehaviour
 
         Connector.SetIpAddress(ip);
         Connector.StartConnection(ip, port, 5);
-        DataSerializer.Save(GeneralSettings.RegionName, _currentRegion.Name);
+        DataSerializer.Save(GeneralSettings.RegionName, _regions.Regions[_curId].Name);
     }
 
     private void OnCommunityIpSubmitHappened(string ip)
@@ -140,6 +140,7 @@ public class RegionSwitcher : MonoBehaviour
         Utils.WaitOneFrame(() =>
         {
             StopConnection();
+            _switchInProgress = false;
             UpdateRegionPointers(-1);
             Connect(ip);
         });
