@@ -52,6 +52,9 @@ public class PlayerBodyTests : EngineTest
         EngineLoop.Step(30);
         Assert.True(vault.vaultDetected);
         Assert.Equal(Vector3.zero, vault.mover.transform.position);
+        vault.detectAngle = 0; // the same ledge is now too steep
+        EngineLoop.Step();
+        Assert.False(vault.vaultDetected);
 
         Ground(new Vector3(0f, -0.55f, 0f), "Ground");
         vault.transform.position = new Vector3(0f, 10f, 1f);

@@ -148,6 +148,20 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) => Seconds = seconds;
     }
 
+    /// <summary>Nothing scales time here, so real time passes with the frames.</summary>
+    public sealed class WaitForSecondsRealtime : IEnumerator
+    {
+        private readonly float _end;
+
+        public WaitForSecondsRealtime(float time) => _end = Time.time + time;
+
+        public object Current => null;
+        public bool MoveNext() => Time.time + 1e-4f < _end;
+        public void Reset()
+        {
+        }
+    }
+
     public static class Time
     {
         public static float time { get; internal set; }

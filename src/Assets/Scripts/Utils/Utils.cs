@@ -33,10 +33,10 @@ public static class Utils
 
     public static WaitForSeconds WaitForSeconds(float seconds) => new WaitForSeconds(seconds);
 
-    /// <param name="unscaledTime">Real time instead of game time; the two run alike while nothing scales time.</param>
+    /// <param name="unscaledTime">Real time instead of game time.</param>
     public static void WaitAndPerform(float seconds, Action action, bool unscaledTime)
     {
-        Runner.StartCoroutine(WaitAndPerformCyclicRoutine(seconds, 1, action));
+        Runner.StartCoroutine(WaitAndPerformCyclicRoutine(seconds, 1, action, unscaledTime));
     }
 
     public static void WaitAndPerformCyclic(float interval, int times, Action action)
@@ -49,11 +49,11 @@ public static class Utils
         Runner.StartCoroutine(WaitOneFrameRoutine(action));
     }
 
-    private static IEnumerator WaitAndPerformCyclicRoutine(float interval, int times, Action action)
+    private static IEnumerator WaitAndPerformCyclicRoutine(float interval, int times, Action action, bool unscaledTime = false)
     {
         for (int i = 0; i < times; i++)
         {
-            yield return WaitForSeconds(interval);
+            yield return unscaledTime ? new WaitForSecondsRealtime(interval) : WaitForSeconds(interval);
             action?.Invoke();
         }
     }

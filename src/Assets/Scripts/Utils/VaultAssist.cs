@@ -59,10 +59,7 @@ public class VaultAssist : MonoBehaviour
     {
         if (Physics.Raycast(transform.position, Vector3.down, out RaycastHit hit, detectDistance, ignoreRaycast))
         {
-            if (Vector3.Angle(hit.normal, Vector3.up) < detectAngle)
-            {
-                vaultDetected = true;
-            }
+            vaultDetected = Vector3.Angle(hit.normal, Vector3.up) < detectAngle;
         }
         else
         {
