@@ -135,6 +135,10 @@ public class RewardsProviderMaster : MonoBehaviour
             () =>
             {
                 OnGiveRewardSuccess(peer);
+            },
+            () =>
+            {
+                _rewardClaimLogins.Remove(peer.XsollaId);
             }
         );
     }

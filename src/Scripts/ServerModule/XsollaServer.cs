@@ -32,9 +32,13 @@ public class XsollaServer : MonoBehaviour
         });
     }
 
-    public static void GiveReward(string userId, string sku, int amount, string comment, Action onSuccess)
+    public static void GiveReward(string userId, string sku, int amount, string comment, Action onSuccess, Action onError)
     {
-        XsollaInventory.GrantItem(userId, sku, amount, comment, onSuccess, error => Logger.LogError($"{_logStart} {error}"));
+        XsollaInventory.GrantItem(userId, sku, amount, comment, onSuccess, error =>
+        {
+            Logger.LogError($"{_logStart} {error}");
+            onError?.Invoke();
+        });
     }
 
     /// <summary>Refreshes the server's token and retries when the error says that it expired; else onError.</summary>
